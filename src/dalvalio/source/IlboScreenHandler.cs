@@ -1,0 +1,2331 @@
+using System;
+using System.Collections.Generic;
+using System.Collections;
+using System.Xml;
+using System.Web;
+using Ramco.VW.RT.Web.Core;
+using Ramco.VW.RT.Web.Controls;
+using Ramco.VW.RT.State;
+using Plf.Ramco.WebCallout.Interface;
+
+namespace acaddcompinfo_
+{
+     public class IlboScreenHandler:IILBO,IContext,IIlboCallOut
+    {
+
+        #region skeleton implementation
+
+        public IControl GetControl(string sControlID)
+        {
+            try
+            {
+                 
+                return null;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("ep_ui_prf : GetControl(sControlID = \"" + sControlID + "\")", "ILBO0004", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public string GetDataItem(string sLinkID, string sDataItemName, long nInstance)
+        {
+            try
+            {
+                return "";
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("ep_ui_prf : GetDataItem" +
+                "(sLinkID = \"" + sLinkID + "\"" +
+                ", sDataItemName = \"" + sDataItemName + "\"" +
+                ", nInstance = " + nInstance +
+                ")", "ILBO0005", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void SetDataItem(string sLinkID, string sDataItemName, long nInstance, string sValue)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("ep_ui_prf : SetDataItem" +
+                "(sLinkID = \"" + sLinkID + "\"" +
+                ", sDataItemName = \"" + sDataItemName + "\"" +
+                ", nInstance = " + nInstance +
+                ", sValue = \"" + sValue +
+                "\")", "ILBO0007", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void UpdateScreenData(string sTabName, XmlNode nodeScreenInfo)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("ep_ui_prf : UpdateScreenData" +
+                    "(sTabName = \"" + sTabName + "\"" +
+                    ", nodeScreenInfo =\"" + nodeScreenInfo.OuterXml + "\"" +
+                    ")", "ILBO0010", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public IGlobalVariable GetVariable(string sVariable)
+        {
+            try
+            {
+                return null;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("ep_ui_prf : GetVariable(sVariable = \"" + sVariable + "\")", "ILBO0008", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public bool PerformTask(string sControlID, string sEventName, string sEventDetails, out string sTargetURL)
+        {
+            sTargetURL = "";
+            try
+            {
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("ep_ui_prf : " +
+                    "PerformTask" +
+                    "(sControlID = \"" + sControlID + "\"" +
+                    ",  sEventName = \"" + sEventName + "\"" +
+                    ", sEventDetails = \"" + sEventDetails + "\"" +
+                    ")", "ILBO0009", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public long GetDataItemInstances(string sLinkID, string sDataItemName)
+        {
+            try
+            {
+                return 1;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("ep_ui_prf : GetDataItemInstances" +
+                 "(sLinkID = \"" + sLinkID + "\"" +
+                 ", sDataItemName = \"" + sDataItemName + "\"" +
+                 ")", "ILBO0006", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+
+        }
+
+
+        public bool PreProcess1()
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("ep_ui_prf : PreProcess1()", "ILBO0011", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public bool PreProcess2()
+        {
+            try
+            {
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("ep_ui_prf : PreProcess2()", "ILBO0012", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public bool PreProcess3()
+        {
+            try
+            {
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("ep_ui_prf : PreProcess3()", "ILBO0013", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void ResetControls()
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("ep_ui_prf : ResetControls()", "ILBO0002", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+        public void GetScreenData(string sTabName, XmlNode nodeScreenInfo)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("ep_ui_prf : " +
+                    "GetScreenData" +
+                    "(sTabName = \"" + sTabName + "\"" +
+                    ", nodeScreenInfo = \"" + nodeScreenInfo.OuterXml + "\"" +
+                    ")", "ILBO0016", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void GetTaskData(string sTabName, string sTaskName, XmlNode nodeScreenInfo)
+        {
+            try
+            {
+
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("ep_ui_prf : " +
+                "GetTaskData" +
+                "(sTabName = \"" + sTabName + "\"" +
+                ", sTaskName = \"" + sTaskName + "\"" +
+                ",  nodeScreenInfo = \"" + nodeScreenInfo.OuterXml + "\" " +
+                ")", "ILBO0017", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public string GetDisplayURL(String sTabName)
+        {
+            try
+            {
+                return "";
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("ep_ui_prf : GetDisplayURL(sTabName = \"" + sTabName + "\")", "ILBO0018", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+
+        public void SetContextValue(string sContextName, object sContextValue)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("ep_ui_prf : SetContextValue" +
+                        "(sContextName = \"" + sContextName + "\"" +
+                        ", sContextValue = " + sContextValue + ")", "ILBO0015", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+
+        }
+
+        public object GetContextValue(string sContextName)
+        {
+            try
+            {
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("ep_ui_prf : GetContextValue" +
+                        "(sContextName = \"" + sContextName + "\")", "ILBO0014", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+
+        public bool Constructor_Start(ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+                return true;
+            }
+            catch (Exception exe)
+            {
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public bool Constructor_Start(ref Hashtable htContextItems)
+        {
+            try
+            {
+                return true;
+            }
+            catch (Exception exe)
+            {
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public bool Constructor_After_AddViewInfo(ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                throw new Exception(exe.Message, exe);
+            }
+        }
+        public bool Constructor_After_AddViewInfo(ref Hashtable htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public bool Constructor_After_InitializeControls(ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public bool Constructor_After_InitializeControls(ref Hashtable htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+
+
+        public bool Constructor_End(ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+                return true;
+            }
+            catch (Exception exe)
+            {
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+         public bool Constructor_End(ref Hashtable htContextItems)
+        {
+            try
+            {
+                return true;
+            }
+            catch (Exception exe)
+            {
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+         public void InitializeControls_Start(ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : InitializeControls()", "ILBO0001", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+         public void InitializeControls_Start(ref Hashtable htContextItems)
+         {
+             try
+             {
+             }
+             catch (Exception exe)
+             {
+                 FillMessageObject("acaddcmpinfnphstmd : InitializeControls()", "ILBO0001", exe.Message);
+                 throw new Exception(exe.Message, exe);
+             }
+         }
+        public void InitializeControls_End(ref Dictionary<string, object> htContextItems)
+        {
+
+            try
+            {
+
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : InitializeControls()", "ILBO0001", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public void InitializeControls_End(ref Hashtable htContextItems)
+        {
+            try
+            {
+                
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : InitializeControls()", "ILBO0001", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public void InitializeControls_ErrHdlr(ref Dictionary<string, object> htContextItems, ref Exception exx)
+        {
+            try
+            {
+                
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : InitializeControls()", "ILBO0001", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public void InitializeControls_ErrHdlr(ref Hashtable htContextItems, ref Exception exx)
+        {
+            try
+            {
+
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : InitializeControls()", "ILBO0001", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public void ResetControls_Start(ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : ResetControls()", "ILBO0002", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void ResetControls_Start(ref Hashtable htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : ResetControls()", "ILBO0002", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void ResetControls_End(ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : ResetControls()", "ILBO0002", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+       public void ResetControls_End(ref Hashtable htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : ResetControls()", "ILBO0002", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+       public void ResetControls_ErrHdlr(ref Dictionary<string, object> htContextItems, ref Exception exx)
+       {
+           try
+           {
+           }
+           catch (Exception exe)
+           {
+               FillMessageObject("acaddcmpinfnphstmd : ResetControls()", "ILBO0002", exe.Message);
+               throw new Exception(exe.Message, exe);
+
+           }
+       }
+
+       public void ResetControls_ErrHdlr(ref Hashtable htContextItems, ref Exception exx)
+       {
+           try
+           {
+           }
+           catch (Exception exe)
+           {
+               FillMessageObject("acaddcmpinfnphstmd : ResetControls()", "ILBO0002", exe.Message);
+               throw new Exception(exe.Message, exe);
+
+           }
+       }
+
+        public void AddViewInfo_Start(ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : AddViewInfo()", "ILBO0003", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void AddViewInfo_Start(ref Hashtable htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : AddViewInfo()", "ILBO0003", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void AddViewInfo_After_Context(ref Dictionary<string, object> htContextItems, ref ISessionManager ISManager, ref IContext ISMContext)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : AddViewInfo()", "ILBO0003", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void AddViewInfo_After_Context(ref Hashtable htContextItems, ref ISessionManager ISManager, ref IContext ISMContext)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : AddViewInfo()", "ILBO0003", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void AddViewInfo_End(ref Dictionary<string, object> htContextItems, ref ISessionManager ISManager, ref IContext ISMContext)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : AddViewInfo()", "ILBO0003", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void AddViewInfo_End(ref Hashtable htContextItems, ref ISessionManager ISManager, ref IContext ISMContext)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : AddViewInfo()", "ILBO0003", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void AddViewInfo_ErrHdlr(ref Dictionary<string, object> htContextItems, ref ISessionManager ISManager, ref IContext ISMContext, ref Exception exx)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : AddViewInfo()", "ILBO0003", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void AddViewInfo_ErrHdlr(ref Hashtable htContextItems, ref ISessionManager ISManager, ref IContext ISMContext, ref Exception exx)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : AddViewInfo()", "ILBO0003", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public IControl GetControl_Start(ref Dictionary<string, object> htContextItems, ref string sControlID)
+        {
+            try
+            {
+                return null;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetControl(sControlID = \"" + sControlID + "\")", "ILBO0004", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public IControl GetControl_Start(ref Hashtable htContextItems, ref string sControlID)
+        {
+            try
+            {
+                return null;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetControl(sControlID = \"" + sControlID + "\")", "ILBO0004", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public IControl GetControl_End(ref Dictionary<string, object> htContextItems, ref string sControlID)
+        {
+            try
+            {
+                return null;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetControl(sControlID = \"" + sControlID + "\")", "ILBO0004", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public IControl GetControl_End(ref Hashtable htContextItems, ref string sControlID)
+        {
+            try
+            {
+                return null;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetControl(sControlID = \"" + sControlID + "\")", "ILBO0004", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public IControl GetControl_ErrHdlr(ref Dictionary<string, object> htContextItems, ref string sControlID, ref Exception exx)
+        {
+            try
+            {
+                return null;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetControl(sControlID = \"" + sControlID + "\")", "ILBO0004", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public IControl GetControl_ErrHdlr(ref Hashtable htContextItems, ref string sControlID, ref Exception exx)
+        {
+            try
+            {
+                return null;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetControl(sControlID = \"" + sControlID + "\")", "ILBO0004", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public string GetDataItem_Start(ref string sLinkID, ref string sDataItemName, ref long nInstance, ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+                return "";
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                "GetDataItem" +
+                "(sLinkID = \"" + sLinkID + "\"" +
+                ", sDataItemName = \"" + sDataItemName + "\"" +
+                ", nInstance = " + nInstance +
+                ")", "ILBO0005", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public string GetDataItem_Start(ref string sLinkID, ref string sDataItemName, ref long nInstance, ref Hashtable htContextItems)
+        {
+            try
+            {
+                return "";
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                "GetDataItem" +
+                "(sLinkID = \"" + sLinkID + "\"" +
+                ", sDataItemName = \"" + sDataItemName + "\"" +
+                ", nInstance = " + nInstance +
+                ")", "ILBO0005", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public string GetDataItem_End(ref string sLinkID, ref string sDataItemName, ref long nInstance, ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+                return "";
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                "GetDataItem" +
+                "(sLinkID = \"" + sLinkID + "\"" +
+                ", sDataItemName = \"" + sDataItemName + "\"" +
+                ", nInstance = " + nInstance +
+                ")", "ILBO0005", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public string GetDataItem_End(ref string sLinkID, ref string sDataItemName, ref long nInstance, ref Hashtable htContextItems)
+        {
+            try
+            {
+                return "";
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                "GetDataItem" +
+                "(sLinkID = \"" + sLinkID + "\"" +
+                ", sDataItemName = \"" + sDataItemName + "\"" +
+                ", nInstance = " + nInstance +
+                ")", "ILBO0005", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public string GetDataItem_ErrHdlr(ref string sLinkID, ref string sDataItemName, ref long nInstance, ref Dictionary<string, object> htContextItems, ref Exception exx)
+        {
+            try
+            {
+                return "";
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                "GetDataItem" +
+                "(sLinkID = \"" + sLinkID + "\"" +
+                ", sDataItemName = \"" + sDataItemName + "\"" +
+                ", nInstance = " + nInstance +
+                ")", "ILBO0005", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public string GetDataItem_ErrHdlr(ref string sLinkID, ref string sDataItemName, ref long nInstance, ref Hashtable htContextItems, ref Exception exx)
+        {
+            try
+            {
+                return "";
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                "GetDataItem" +
+                "(sLinkID = \"" + sLinkID + "\"" +
+                ", sDataItemName = \"" + sDataItemName + "\"" +
+                ", nInstance = " + nInstance +
+                ")", "ILBO0005", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public long GetDataItemInstances_Start(ref string sLinkID, ref string sDataItemName, ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+                return 1;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetDataItemInstances" +
+                 "(sLinkID = \"" + sLinkID + "\"" +
+                 ", sDataItemName = \"" + sDataItemName + "\"" +
+                 ")", "ILBO0006", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public long GetDataItemInstances_Start(ref string sLinkID, ref string sDataItemName, ref Hashtable htContextItems)
+        {
+            try
+            {
+                return 1;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetDataItemInstances" +
+                 "(sLinkID = \"" + sLinkID + "\"" +
+                 ", sDataItemName = \"" + sDataItemName + "\"" +
+                 ")", "ILBO0006", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public long GetDataItemInstances_End(ref string sLinkID, ref string sDataItemName, ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+                return 1;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetDataItemInstances" +
+                 "(sLinkID = \"" + sLinkID + "\"" +
+                 ", sDataItemName = \"" + sDataItemName + "\"" +
+                 ")", "ILBO0006", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public long GetDataItemInstances_End(ref string sLinkID, ref string sDataItemName, ref Hashtable htContextItems)
+        {
+            try
+            {
+                return 1;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetDataItemInstances" +
+                 "(sLinkID = \"" + sLinkID + "\"" +
+                 ", sDataItemName = \"" + sDataItemName + "\"" +
+                 ")", "ILBO0006", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public long GetDataItemInstances_ErrHdlr(ref string sLinkID, ref string sDataItemName, ref Dictionary<string, object> htContextItems, ref Exception exx)
+        {
+            try
+            {
+                return 1;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetDataItemInstances" +
+                 "(sLinkID = \"" + sLinkID + "\"" +
+                 ", sDataItemName = \"" + sDataItemName + "\"" +
+                 ")", "ILBO0006", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public long GetDataItemInstances_ErrHdlr(ref string sLinkID, ref string sDataItemName, ref Hashtable htContextItems, ref Exception exx)
+        {
+            try
+            {
+                return 1;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetDataItemInstances" +
+                 "(sLinkID = \"" + sLinkID + "\"" +
+                 ", sDataItemName = \"" + sDataItemName + "\"" +
+                 ")", "ILBO0006", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void SetDataItem_Start(ref string sLinkID, ref string sDataItemName, ref long nInstance, ref string sValue, ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : SetDataItem" +
+                "(sLinkID = \"" + sLinkID + "\"" +
+                ", sDataItemName = \"" + sDataItemName + "\"" +
+                ", nInstance = " + nInstance +
+                ", sValue = \"" + sValue +
+                "\")", "ILBO0007", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void SetDataItem_Start(ref string sLinkID, ref string sDataItemName, ref long nInstance, ref string sValue, ref Hashtable htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : SetDataItem" +
+                "(sLinkID = \"" + sLinkID + "\"" +
+                ", sDataItemName = \"" + sDataItemName + "\"" +
+                ", nInstance = " + nInstance +
+                ", sValue = \"" + sValue +
+                "\")", "ILBO0007", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void SetDataItem_End(ref string sLinkID, ref string sDataItemName, ref long nInstance, ref string sValue, ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : SetDataItem" +
+                "(sLinkID = \"" + sLinkID + "\"" +
+                ", sDataItemName = \"" + sDataItemName + "\"" +
+                ", nInstance = " + nInstance +
+                ", sValue = \"" + sValue +
+                "\")", "ILBO0007", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void SetDataItem_End(ref string sLinkID, ref string sDataItemName, ref long nInstance, ref string sValue, ref Hashtable htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : SetDataItem" +
+                "(sLinkID = \"" + sLinkID + "\"" +
+                ", sDataItemName = \"" + sDataItemName + "\"" +
+                ", nInstance = " + nInstance +
+                ", sValue = \"" + sValue +
+                "\")", "ILBO0007", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void SetDataItem_ErrHdlr(ref string sLinkID, ref string sDataItemName, ref long nInstance, ref string sValue, ref Dictionary<string, object> htContextItems, ref Exception ex)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : SetDataItem" +
+                "(sLinkID = \"" + sLinkID + "\"" +
+                ", sDataItemName = \"" + sDataItemName + "\"" +
+                ", nInstance = " + nInstance +
+                ", sValue = \"" + sValue +
+                "\")", "ILBO0007", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void SetDataItem_ErrHdlr(ref string sLinkID, ref string sDataItemName, ref long nInstance, ref string sValue, ref Hashtable htContextItems, ref Exception ex)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : SetDataItem" +
+                "(sLinkID = \"" + sLinkID + "\"" +
+                ", sDataItemName = \"" + sDataItemName + "\"" +
+                ", nInstance = " + nInstance +
+                ", sValue = \"" + sValue +
+                "\")", "ILBO0007", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public IGlobalVariable GetVariable(ref string sVariable, ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+                return null;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetVariable(sVariable = \"" + sVariable + "\")", "ILBO0008", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public IGlobalVariable GetVariable(ref string sVariable, ref Hashtable htContextItems)
+        {
+            try
+            {
+                return null;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetVariable(sVariable = \"" + sVariable + "\")", "ILBO0008", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        
+        public bool PerformTask_Start(string sControlID, string sEventName, string sEventDetails, out string sTargetURL, ref Dictionary<string, object> htContextItems)
+        {
+            sTargetURL = "";
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                    "PerformTask" +
+                    "(sControlID = \"" + sControlID + "\"" +
+                    ",  sEventName = \"" + sEventName + "\"" +
+                    ", sEventDetails = \"" + sEventDetails + "\"" +
+                    ")", "ILBO0009", exe.Message);
+
+                return false;
+            }
+        }
+
+        public bool PerformTask_Start(string sControlID, string sEventName, string sEventDetails, out string sTargetURL, ref Hashtable htContextItems)
+        {
+            sTargetURL = "";
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                    "PerformTask" +
+                    "(sControlID = \"" + sControlID + "\"" +
+                    ",  sEventName = \"" + sEventName + "\"" +
+                    ", sEventDetails = \"" + sEventDetails + "\"" +
+                    ")", "ILBO0009", exe.Message);
+
+                return false;
+            }
+        }
+
+        public bool PerformTask_After_Context(string sControlID, string sEventName, string sEventDetails, out string sTargetURL, ref Dictionary<string, object> htContextItems, ref IContext ISMContext, ref ISessionManager ISManager, ref IMessage IMsg, ref IScreenObjectLauncher IHandler, ref IDataBroker IDBroker)
+        {
+            sTargetURL = "";
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                   "PerformTask" +
+                   "(sControlID = \"" + sControlID + "\"" +
+                   ",  sEventName = \"" + sEventName + "\"" +
+                   ", sEventDetails = \"" + sEventDetails + "\"" +
+                   ")", "ILBO0009", exe.Message);
+
+                return false;
+            }
+        }
+
+        public bool PerformTask_After_Context(string sControlID, string sEventName, string sEventDetails, out string sTargetURL, ref Hashtable htContextItems, ref IContext ISMContext, ref ISessionManager ISManager, ref IMessage IMsg, ref IScreenObjectLauncher IHandler, ref IDataBroker IDBroker)
+        {
+            sTargetURL = "";
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                   "PerformTask" +
+                   "(sControlID = \"" + sControlID + "\"" +
+                   ",  sEventName = \"" + sEventName + "\"" +
+                   ", sEventDetails = \"" + sEventDetails + "\"" +
+                   ")", "ILBO0009", exe.Message);
+
+                return false;
+            }
+        }
+
+
+
+        public bool PerformTask_Before_ExecuteService(string sControlID, string sEventName, string sEventDetails, out string sTargetURL, ref Dictionary<string, object> htContextItems, ref IContext ISMContext, ref ISessionManager ISManager, ref IMessage IMsg, ref IScreenObjectLauncher IHandler, ref IDataBroker IDBroker)
+        {
+            sTargetURL = "";
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                   "PerformTask" +
+                   "(sControlID = \"" + sControlID + "\"" +
+                   ",  sEventName = \"" + sEventName + "\"" +
+                   ", sEventDetails = \"" + sEventDetails + "\"" +
+                   ")", "ILBO0009", exe.Message);
+
+
+                return false;
+            }
+        }
+
+
+        public bool PerformTask_Before_ExecuteService(string sControlID, string sEventName, string sEventDetails, out string sTargetURL, ref Hashtable htContextItems, ref IContext ISMContext, ref ISessionManager ISManager, ref IMessage IMsg, ref IScreenObjectLauncher IHandler, ref IDataBroker IDBroker)
+        {
+            sTargetURL = "";
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                   "PerformTask" +
+                   "(sControlID = \"" + sControlID + "\"" +
+                   ",  sEventName = \"" + sEventName + "\"" +
+                   ", sEventDetails = \"" + sEventDetails + "\"" +
+                   ")", "ILBO0009", exe.Message);
+
+
+                return false;
+            }
+        }
+
+
+        public bool PerformTask_After_ExecuteService(string sControlID, string sEventName, string sEventDetails, out string sTargetURL, ref Dictionary<string, object> htContextItems, ref IContext ISMContext, ref ISessionManager ISManager, ref IMessage IMsg, ref IScreenObjectLauncher IHandler, ref IDataBroker IDBroker, ref bool bServiceResult)
+        {
+            sTargetURL = "";
+            try
+            {
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                   "PerformTask" +
+                   "(sControlID = \"" + sControlID + "\"" +
+                   ",  sEventName = \"" + sEventName + "\"" +
+                   ", sEventDetails = \"" + sEventDetails + "\"" +
+                   ")", "ILBO0009", exe.Message);
+
+
+                return false;
+
+            }
+        }
+
+        public bool PerformTask_After_ExecuteService(string sControlID, string sEventName, string sEventDetails, out string sTargetURL, ref Hashtable htContextItems, ref IContext ISMContext, ref ISessionManager ISManager, ref IMessage IMsg, ref IScreenObjectLauncher IHandler, ref IDataBroker IDBroker, ref bool bServiceResult)
+        {
+            sTargetURL = "";
+            try
+            {
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                   "PerformTask" +
+                   "(sControlID = \"" + sControlID + "\"" +
+                   ",  sEventName = \"" + sEventName + "\"" +
+                   ", sEventDetails = \"" + sEventDetails + "\"" +
+                   ")", "ILBO0009", exe.Message);
+
+
+                return false;
+
+            }
+        }
+
+        public bool PerformTask_End(string sControlID, string sEventName, string sEventDetails, out string sTargetURL, ref Dictionary<string, object> htContextItems, ref IContext ISMContext, ref ISessionManager ISManager, ref IMessage IMsg, ref IScreenObjectLauncher IHandler, ref IDataBroker IDBroker, ref bool bServiceResult)
+        {
+            sTargetURL = "";
+            try
+            {
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                   "PerformTask" +
+                   "(sControlID = \"" + sControlID + "\"" +
+                   ",  sEventName = \"" + sEventName + "\"" +
+                   ", sEventDetails = \"" + sEventDetails + "\"" +
+                   ")", "ILBO0009", exe.Message);
+
+
+                return false;
+
+            }
+        }
+
+        public bool PerformTask_End(string sControlID, string sEventName, string sEventDetails, out string sTargetURL, ref Hashtable htContextItems, ref IContext ISMContext, ref ISessionManager ISManager, ref IMessage IMsg, ref IScreenObjectLauncher IHandler, ref IDataBroker IDBroker, ref bool bServiceResult)
+        {
+            sTargetURL = "";
+            try
+            {
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                 "PerformTask" +
+                 "(sControlID = \"" + sControlID + "\"" +
+                 ",  sEventName = \"" + sEventName + "\"" +
+                 ", sEventDetails = \"" + sEventDetails + "\"" +
+                 ")", "ILBO0009", exe.Message);
+
+
+                return false;
+
+            }
+        }
+
+        public bool PerformTask_ErrHdlr(string sControlID, string sEventName, string sEventDetails, out string sTargetURL, ref Dictionary<string, object> htContextItems, ref Exception ex)
+        {
+            sTargetURL = "";
+            try
+            {
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                 "PerformTask" +
+                 "(sControlID = \"" + sControlID + "\"" +
+                 ",  sEventName = \"" + sEventName + "\"" +
+                 ", sEventDetails = \"" + sEventDetails + "\"" +
+                 ")", "ILBO0009", exe.Message);
+
+
+                return false;
+
+            }
+        }
+
+        public bool PerformTask_ErrHdlr(string sControlID, string sEventName, string sEventDetails, out string sTargetURL, ref Hashtable htContextItems, ref Exception ex)
+        {
+            sTargetURL = "";
+            try
+            {
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                 "PerformTask" +
+                 "(sControlID = \"" + sControlID + "\"" +
+                 ",  sEventName = \"" + sEventName + "\"" +
+                 ", sEventDetails = \"" + sEventDetails + "\"" +
+                 ")", "ILBO0009", exe.Message);
+
+
+                return false;
+
+            }
+        }
+
+        public void UpdateScreenData_Start(ref string sTabName, ref XmlNode nodeScreenInfo, ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : UpdateScreenData" +
+                    "(sTabName = \"" + sTabName + "\"" +
+                    ", nodeScreenInfo =\"" + nodeScreenInfo.OuterXml + "\"" +
+                    ")", "ILBO0010", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void UpdateScreenData_Start(ref string sTabName, ref XmlNode nodeScreenInfo, ref Hashtable htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : UpdateScreenData" +
+                    "(sTabName = \"" + sTabName + "\"" +
+                    ", nodeScreenInfo =\"" + nodeScreenInfo.OuterXml + "\"" +
+                    ")", "ILBO0010", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void UpdateScreenData_Inside_SelectCase_TabName(ref string sTabName, ref XmlNode nodeScreenInfo, ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : UpdateScreenData" +
+                    "(sTabName = \"" + sTabName + "\"" +
+                    ", nodeScreenInfo =\"" + nodeScreenInfo.OuterXml + "\"" +
+                    ")", "ILBO0010", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void UpdateScreenData_Inside_SelectCase_TabName(ref string sTabName, ref XmlNode nodeScreenInfo, ref Hashtable htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : UpdateScreenData" +
+                    "(sTabName = \"" + sTabName + "\"" +
+                    ", nodeScreenInfo =\"" + nodeScreenInfo.OuterXml + "\"" +
+                    ")", "ILBO0010", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void UpdateScreenData_End(ref string sTabName, ref XmlNode nodeScreenInfo, ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : UpdateScreenData" +
+                    "(sTabName = \"" + sTabName + "\"" +
+                    ", nodeScreenInfo =\"" + nodeScreenInfo.OuterXml + "\"" +
+                    ")", "ILBO0010", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void UpdateScreenData_End(ref string sTabName, ref XmlNode nodeScreenInfo, ref Hashtable htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : UpdateScreenData" +
+                    "(sTabName = \"" + sTabName + "\"" +
+                    ", nodeScreenInfo =\"" + nodeScreenInfo.OuterXml + "\"" +
+                    ")", "ILBO0010", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void UpdateScreenData_ErrHdlr(ref string sTabName, ref XmlNode nodeScreenInfo, ref Dictionary<string, object> htContextItems, ref Exception ex)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : UpdateScreenData" +
+                    "(sTabName = \"" + sTabName + "\"" +
+                    ", nodeScreenInfo =\"" + nodeScreenInfo.OuterXml + "\"" +
+                    ")", "ILBO0010", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void UpdateScreenData_ErrHdlr(ref string sTabName, ref XmlNode nodeScreenInfo, ref Hashtable htContextItems, ref Exception ex)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : UpdateScreenData" +
+                    "(sTabName = \"" + sTabName + "\"" +
+                    ", nodeScreenInfo =\"" + nodeScreenInfo.OuterXml + "\"" +
+                    ")", "ILBO0010", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+
+
+        public bool PreProcess1_Start(ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess1()", "ILBO0011", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public bool PreProcess1_Start(ref Hashtable htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess1()", "ILBO0011", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public bool PreProcess1_End(ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess1()", "ILBO0011", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public bool PreProcess1_End(ref Hashtable htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess1()", "ILBO0011", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public bool PreProcess1_ErrHdlr(ref Dictionary<string, object> htContextItems, ref Exception ex)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess1()", "ILBO0011", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public bool PreProcess1_ErrHdlr(ref Hashtable htContextItems, ref Exception ex)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess1()", "ILBO0011", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+
+        public bool PreProcess2_Start(ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess2()", "ILBO0012", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public bool PreProcess2_Start(ref Hashtable htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess2()", "ILBO0012", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public bool PreProcess2_After_ExecuteService(ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess1()", "ILBO0011", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public bool PreProcess2_After_ExecuteService(ref Hashtable htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess1()", "ILBO0011", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public bool PreProcess2_End(ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess2()", "ILBO0012", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public bool PreProcess2_End(ref Hashtable htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess2()", "ILBO0012", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public bool PreProcess2_ErrHdlr(ref Dictionary<string, object> htContextItems, ref Exception ex)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess2()", "ILBO0012", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public bool PreProcess2_ErrHdlr(ref Hashtable htContextItems, ref Exception ex)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess2()", "ILBO0012", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public bool PreProcess3_Start(ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess3()", "ILBO0013", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public bool PreProcess3_Start(ref Hashtable htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess3()", "ILBO0013", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public bool PreProcess3_After_ExecuteService(ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+                
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess1()", "ILBO0011", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public bool PreProcess3_After_ExecuteService(ref Hashtable htContextItems)
+        {
+            try
+            {
+
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess1()", "ILBO0011", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public bool PreProcess3_End(ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess3()", "ILBO0013", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public bool PreProcess3_End(ref Hashtable htContextItems)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess3()", "ILBO0013", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public bool PreProcess3_ErrHdlr(ref Dictionary<string, object> htContextItems, ref Exception ex)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess3()", "ILBO0013", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public bool PreProcess3_ErrHdlr(ref Hashtable htContextItems, ref Exception ex)
+        {
+            try
+            {
+
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : PreProcess3()", "ILBO0013", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+        public object GetContextValue_Start(ref string sContextName, ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+                return null;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetContextValue(sContextName = \"" + sContextName + "\")", "ILBO0014", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public object GetContextValue_Start(ref string sContextName, ref Hashtable htContextItems)
+        {
+            try
+            {
+                return null;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetContextValue(sContextName = \"" + sContextName + "\")", "ILBO0014", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public object GetContextValue_End(ref string sContextName, ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+                return null;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetContextValue(sContextName = \"" + sContextName + "\")", "ILBO0014", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public object GetContextValue_End(ref string sContextName, ref Hashtable htContextItems)
+        {
+            try
+            {
+                return null;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetContextValue(sContextName = \"" + sContextName + "\")", "ILBO0014", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public object GetContextValue_ErrHdlr(ref string sContextName, ref Dictionary<string, object> htContextItems, ref Exception ex)
+        {
+            try
+            {
+                return null;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetContextValue(sContextName = \"" + sContextName + "\")", "ILBO0014", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+        public object GetContextValue_ErrHdlr(ref string sContextName, ref Hashtable htContextItems, ref Exception ex)
+        {
+            try
+            {
+                return null;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetContextValue(sContextName = \"" + sContextName + "\")", "ILBO0014", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+        public void SetContextValue_Start(ref string sContextName, ref object sContextValue, ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : SetContextValue" +
+                        "(sContextName = \"" + sContextName + "\"" +
+                        ", sContextValue = " + sContextValue + ")", "ILBO0015", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+
+        }
+
+        public void SetContextValue_Start(ref string sContextName, ref object sContextValue, ref Hashtable htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : SetContextValue" +
+                        "(sContextName = \"" + sContextName + "\"" +
+                        ", sContextValue = " + sContextValue + ")", "ILBO0015", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+
+        }
+
+
+        public void SetContextValue_End(ref string sContextName, ref object sContextValue, ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : SetContextValue" +
+                        "(sContextName = \"" + sContextName + "\"" +
+                        ", sContextValue = " + sContextValue + ")", "ILBO0015", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+
+        }
+
+
+        public void SetContextValue_End(ref string sContextName, ref object sContextValue, ref Hashtable htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : SetContextValue" +
+                        "(sContextName = \"" + sContextName + "\"" +
+                        ", sContextValue = " + sContextValue + ")", "ILBO0015", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+
+        }
+
+        public void SetContextValue_ErrHdlr(ref string sContextName, ref object sContextValue, ref Dictionary<string, object> htContextItems, ref Exception ex)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : SetContextValue" +
+                        "(sContextName = \"" + sContextName + "\"" +
+                        ", sContextValue = " + sContextValue + ")", "ILBO0015", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+
+        }
+        
+        public void SetContextValue_ErrHdlr(ref string sContextName, ref object sContextValue, ref Hashtable htContextItems, ref Exception ex)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : SetContextValue" +
+                        "(sContextName = \"" + sContextName + "\"" +
+                        ", sContextValue = " + sContextValue + ")", "ILBO0015", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+
+        }
+
+        public void GetScreenData_Start(ref string sTabName, ref XmlNode nodeScreenInfo, ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                               "GetScreenData" +
+                               "(sTabName = \"" + sTabName + "\"" +
+                               ", nodeScreenInfo = \"" + nodeScreenInfo.OuterXml + "\"" +
+                               ")", "ILBO0016", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+        
+
+        public void GetScreenData_Start(ref string sTabName, ref XmlNode nodeScreenInfo, ref Hashtable htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                               "GetScreenData" +
+                               "(sTabName = \"" + sTabName + "\"" +
+                               ", nodeScreenInfo = \"" + nodeScreenInfo.OuterXml + "\"" +
+                               ")", "ILBO0016", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void GetScreenData_End(ref string sTabName, ref XmlNode nodeScreenInfo, ref Dictionary<string, object> htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                               "GetScreenData" +
+                               "(sTabName = \"" + sTabName + "\"" +
+                               ", nodeScreenInfo = \"" + nodeScreenInfo.OuterXml + "\"" +
+                               ")", "ILBO0016", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void GetScreenData_End(ref string sTabName, ref XmlNode nodeScreenInfo, ref Hashtable htContextItems)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                               "GetScreenData" +
+                               "(sTabName = \"" + sTabName + "\"" +
+                               ", nodeScreenInfo = \"" + nodeScreenInfo.OuterXml + "\"" +
+                               ")", "ILBO0016", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void GetScreenData_ErrHdlr(ref string sTabName, ref XmlNode nodeScreenInfo, ref Dictionary<string, object> htContextItems, ref Exception ex)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                               "GetScreenData" +
+                               "(sTabName = \"" + sTabName + "\"" +
+                               ", nodeScreenInfo = \"" + nodeScreenInfo.OuterXml + "\"" +
+                               ")", "ILBO0016", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void GetScreenData_ErrHdlr(ref string sTabName, ref XmlNode nodeScreenInfo, ref Hashtable htContextItems, ref Exception ex)
+        {
+            try
+            {
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                               "GetScreenData" +
+                               "(sTabName = \"" + sTabName + "\"" +
+                               ", nodeScreenInfo = \"" + nodeScreenInfo.OuterXml + "\"" +
+                               ")", "ILBO0016", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public void GetTaskData_Start(ref string sTabName, ref string sTaskName, ref XmlNode nodeScreenInfo)
+        {
+            try
+            {
+
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                "GetTaskData" +
+                "(sTabName = \"" + sTabName + "\"" +
+                ", sTaskName = \"" + sTaskName + "\"" +
+                ",  nodeScreenInfo = \"" + nodeScreenInfo.OuterXml + "\" " +
+                ")", "ILBO0017", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public void GetTaskData_End(ref string sTabName, ref string sTaskName, ref XmlNode nodeScreenInfo)
+        {
+            try
+            {
+
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                "GetTaskData" +
+                "(sTabName = \"" + sTabName + "\"" +
+                ", sTaskName = \"" + sTaskName + "\"" +
+                ",  nodeScreenInfo = \"" + nodeScreenInfo.OuterXml + "\" " +
+                ")", "ILBO0017", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public void GetTaskData_ErrHdlr(ref string sTabName, ref string sTaskName, ref XmlNode nodeScreenInfo, ref Exception ex)
+        {
+            try
+            {
+
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : " +
+                "GetTaskData" +
+                "(sTabName = \"" + sTabName + "\"" +
+                ", sTaskName = \"" + sTaskName + "\"" +
+                ",  nodeScreenInfo = \"" + nodeScreenInfo.OuterXml + "\" " +
+                ")", "ILBO0017", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public string GetDisplayURL_Start(ref string sTabName)
+        {
+            try
+            {
+                return "";
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetDisplayURL(sTabName = \"" + sTabName + "\")", "ILBO0018", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+        
+        public string GetDisplayURL_End(ref string sTabName)
+        {
+            try
+            {
+                return "";
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetDisplayURL(sTabName = \"" + sTabName + "\")", "ILBO0018", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public string GetDisplayURL_ErrHdlr(ref string sTabName, ref Exception ex)
+        {
+            try
+            {
+                return "";
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : GetDisplayURL(sTabName = \"" + sTabName + "\")", "ILBO0018", exe.Message);
+                throw new Exception(exe.Message, exe);
+
+            }
+        }
+
+        public bool ExecuteService_Start(ref string sServiceName)
+        {
+            try
+            {
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : ExecuteService(sServiceName = \"" + sServiceName + "\")", "ILBO0019", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public bool ExecuteService_End(ref string sServiceName)
+        {
+            try
+            {
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : ExecuteService(sServiceName = \"" + sServiceName + "\")", "ILBO0019", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+        public bool ExecuteService_ErrHdlr(ref string sServiceName, ref Exception ex)
+        {
+            try
+            {
+                return true;
+            }
+            catch (Exception exe)
+            {
+                FillMessageObject("acaddcmpinfnphstmd : ExecuteService(sServiceName = \"" + sServiceName + "\")", "ILBO0019", exe.Message);
+                throw new Exception(exe.Message, exe);
+            }
+        }
+
+
+        
+
+        public void FillMessageObject(string sMethod, string sErrNumber, string sErrMessage)
+        {
+
+            try
+            {
+                ISessionManager ISM;
+                ISM = (ISessionManager)System.Web.HttpContext.Current.Session["SessionManager"];
+                IMessage Msg = ISM.GetMessageObject();
+                Msg.AddMessage(sErrNumber, sErrMessage, sMethod, "", "5");
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+
+
+        public bool BeginPerformTask_Start(System.AsyncCallback cb, Ramco.VW.RT.State.VWRequestState reqState, ref Dictionary<string, object> htContextItems)
+        {
+            return true;
+
+        }
+
+
+        public bool BeginPerformTask_End(System.AsyncCallback cb, Ramco.VW.RT.State.VWRequestState reqState, ref Dictionary<string, object> htContextItems)
+        {
+            return true;
+
+        }
+
+
+        public bool EndPerformTask_Start(System.IAsyncResult ar)
+        {
+            return true;
+
+        }
+
+
+        public bool EndPerformTask_End(System.IAsyncResult ar, ref Dictionary<string, object> htContextItems, ref IContext ISMContext, ref ISessionManager ISManager, ref IMessage IMsg, ref IScreenObjectLauncher IHandler, ref IDataBroker IDBroker, ref bool bServiceResult)
+        {
+            return true;
+
+        }
+
+
+        public bool BeginPerformTask_After_Context(System.AsyncCallback cb, Ramco.VW.RT.State.VWRequestState reqState, ref Dictionary<string, object> htContextItems, ref IContext ISMContext, ref ISessionManager ISManager, ref IMessage IMsg, ref IScreenObjectLauncher IHandler, ref IDataBroker IDBroker)
+        {
+            return true;
+
+        }
+
+
+
+
+        public bool BeginPerformTask_Before_ExecuteService(System.AsyncCallback cb, Ramco.VW.RT.State.VWRequestState reqState, ref Dictionary<string, object> htContextItems, ref IContext ISMContext, ref ISessionManager ISManager, ref IMessage IMsg, ref IScreenObjectLauncher IHandler, ref IDataBroker IDBroker)
+        {
+            return true;
+
+        }
+
+        public bool EndPerformTask_After_ExecuteService(System.IAsyncResult ar, ref Dictionary<string, object> htContextItems, ref IContext ISMContext, ref ISessionManager ISManager, ref IMessage IMsg, ref IScreenObjectLauncher IHandler, ref IDataBroker IDBroker, ref bool bServiceResult)
+        {
+            return true;
+
+        }
+
+
+
+
+        public bool EndPerformTask_ErrHdlr(System.IAsyncResult ar, ref Dictionary<string, object> htContextItems, ref Exception ex)
+        {
+            return true;
+
+        }
+
+
+        public bool EndPerformTask_After_Context(System.IAsyncResult ar, ref Dictionary<string, object> htContextItems, ref IContext ISMContext, ref ISessionManager ISManager, ref IMessage IMsg, ref IScreenObjectLauncher IHandler, ref IDataBroker IDBroker)
+        {
+            return true;
+
+        }
+
+
+
+        public bool BeginPerformTask_ErrHdlr(System.AsyncCallback cb, Ramco.VW.RT.State.VWRequestState reqState, ref Dictionary<string, object> htContextItems, ref Exception ex)
+        {
+            return true;
+
+        }
+
+        
+        public bool BeginExecuteService_Start(System.AsyncCallback cb, Ramco.VW.RT.State.VWRequestState reqState)
+        {
+            return true;
+
+        }
+
+        public bool EndExecuteService_End(ref System.IAsyncResult ar)
+        {
+            return true;
+
+        }
+
+        public bool BeginExecuteService_ErrHdlr(System.AsyncCallback cb, Ramco.VW.RT.State.VWRequestState reqState, ref Exception ex)
+        {
+            return true;
+
+        }
+
+        public bool EndExecuteService_ErrHdlr(ref System.IAsyncResult ar, ref Exception ex)
+        {
+            return true;
+
+        }
+
+        public bool BeginPerformTask_After_ExecuteService(System.AsyncCallback cb, Ramco.VW.RT.State.VWRequestState reqState, ref Dictionary<string, object> htContextItems, ref IContext ISMContext, ref ISessionManager ISManager, ref IMessage IMsg, ref IScreenObjectLauncher IHandler, ref IDataBroker IDBroker, ref bool bServiceResult)
+        {
+            return true;
+        }
+
+
+        public IlboScreenHandler()
+        {
+        }
+
+        #endregion
+
+    }
+}
