@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using System.Web;
-using System.Web.SessionState;
 using System.Xml;
 using Plf.Ramco.WebCallout.Interface;
 using Ramco.VW.RT.State;
@@ -168,11 +167,7 @@ namespace acaddcompinfo_.Tests
         {
             object handler = Load(typeName);
             var session = new SessionManager();
-            var context = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
-            var items = new SessionStateItemCollection();
-            items["SessionManager"] = session;
-            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("s1", items, new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
-            HttpContext.Current = context;
+            Example.Program.OpenSession(session);
             try
             {
                 handler.GetType().GetMethod("FillMessageObject").Invoke(handler, new object[] { "m", "ILBO0009", "text" });
@@ -193,6 +188,47 @@ namespace acaddcompinfo_.Tests
             HttpContext.Current = null;
 
             handler.GetType().GetMethod("FillMessageObject").Invoke(handler, new object[] { "m", "ILBO0009", "text" });
+        }
+
+        [Theory, MemberData(nameof(Handlers))]
+        public void ExampleRunsTheHandlerAndReadsBackTheSessionsMessage(string typeName)
+        {
+            var output = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                Assert.Equal(0, Example.Program.Main(new[] { typeName, "btnSave", "click" }));
+            }
+            finally
+            {
+                Console.SetOut(console);
+                HttpContext.Current = null;
+            }
+
+            Assert.Contains("Constructor_End: True", output.ToString());
+            Assert.Contains("PerformTask: True, target URL \"\"", output.ToString());
+            Assert.Contains("EndPerformTask_End: True", output.ToString());
+            Assert.Contains("message ILBO0009 (severity 5) from Example : PerformTask: task btnSave/click performed", output.ToString());
+        }
+
+        [Fact]
+        public void ExampleRefusesANameThatIsNoHandler()
+        {
+            var error = new StringWriter();
+            TextWriter console = Console.Error;
+            Console.SetError(error);
+            try
+            {
+                Assert.Equal(1, Example.Program.Main(new[] { "acaddcompinfo_.NoSuchHandler", "btnSave", "click" }));
+            }
+            finally
+            {
+                Console.SetError(console);
+                HttpContext.Current = null;
+            }
+
+            Assert.Equal("no handler acaddcompinfo_.NoSuchHandler in the assembly acaddcompinfo_", error.ToString().Trim());
         }
     }
 }
