@@ -208,6 +208,7 @@ namespace acaddcompinfo_.Tests
 
             Assert.Contains("Constructor_End: True", output.ToString());
             Assert.Contains("PerformTask: True, target URL \"\"", output.ToString());
+            Assert.Contains("BeginPerformTask_After_ExecuteService: True", output.ToString());
             Assert.Contains("EndPerformTask_End: True", output.ToString());
             Assert.Contains("message ILBO0009 (severity 5) from Example : PerformTask: task btnSave/click performed", output.ToString());
         }
