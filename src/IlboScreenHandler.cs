@@ -2205,8 +2205,7 @@ namespace acaddcompinfo_
 
             try
             {
-                ISessionManager ISM;
-                ISM = (ISessionManager)System.Web.HttpContext.Current.Session["SessionManager"];
+                ISessionManager ISM = (ISessionManager)System.Web.HttpContext.Current.Session["SessionManager"];
                 IMessage Msg = ISM.GetMessageObject();
                 Msg.AddMessage(sErrNumber, sErrMessage, sMethod, "", "5");
             }
